@@ -12,6 +12,7 @@
 using System;
 using System.Reflection;
 using Microsoft.Office.Interop.Word;
+using CaptionRefAssist.Licensing;
 
 namespace CaptionRefAssist
 {
@@ -640,6 +641,15 @@ namespace CaptionRefAssist
         }
 
         //   Selected Object / Table
+        static bool TrySelectedObject(Application app, out Range r)
+        {
+            // A picture inside the selection is the object to caption.
+            r = null;
+            var sel = app.Selection;
+            if (sel.InlineShapes.Count > 0) { r = sel.InlineShapes[1].Range; return true; }
+            return false;
+        }
+
         static bool TrySelectedTable(Application app, out Range r)
         {
             // Returns the whole table range whether the selection contains a table or only sits

@@ -78,8 +78,8 @@ namespace CaptionRefAssist.VstoLicensing
                 // The fragment must appear exactly, with no spaces, for the reply to count as a
                 // reuse; any other 200 body counts as a new activation.
                 r.Status = Contains(body, "\"reused\":true")
-                    ? ActivationStatus.OkReused
-                    : ActivationStatus.OkActivated;
+                    ? ActivationStatus.ActivatedReused
+                    : ActivationStatus.Activated;
             }
             else if (status == HttpStatusCode.Forbidden && Contains(body, "activation_limit"))
             {

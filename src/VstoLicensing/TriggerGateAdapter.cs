@@ -13,6 +13,8 @@ namespace CaptionRefAssist.VstoLicensing
 {
     internal static class TriggerGateAdapter
     {
+        // The trial and activation server, from the add-in's settings.
+        private static readonly string ApiBaseUrl = System.Configuration.ConfigurationManager.AppSettings["ApiBaseUrl"] ?? "https://api.vendor.example";
         // Session-scoped cache once a license has been accepted.
         private static bool _sessionLicensed;
         // First-run date reported by the trial server, if any.
@@ -40,7 +42,7 @@ namespace CaptionRefAssist.VstoLicensing
             try
             {
                 IMachineHashProvider provider = new MachineHashProvider();
-                TrialStartHttpClient client = new TrialStartHttpClient("https://api.vendor.example");
+                TrialStartHttpClient client = new TrialStartHttpClient(ApiBaseUrl);
                 TrialStartResponse response = client.GetFirstRun(provider.GetMachineHash());
                 // An unavailable reply leaves the cached date null.
                 if (response != null && response.Ok)
@@ -77,7 +79,7 @@ namespace CaptionRefAssist.VstoLicensing
             TrialStore.ResolvedDates resolved = VstoTrialState.ReadResolved(today, serverFirstRun);
             TrialGate.GateOutcome outcome = TrialGate.Check(kind, licensed, resolved, today);
 
-            if (outcome.Decision == TrialGate.GateDecision.AllowTrigger)
+            if (outcome.Decision == TrialGate.Decision.Proceed)
             {
                 // The gate decides whether this is a first run; otherwise last-seen moves forward,
                 // and the server day may fill in a missing first run.
@@ -116,7 +118,7 @@ namespace CaptionRefAssist.VstoLicensing
             }
 
             IMachineHashProvider provider = new MachineHashProvider();
-            IActivationClient transport = new ActivationHttpClient("https://api.vendor.example");
+            IActivationClient transport = new ActivationHttpClient(ApiBaseUrl);
             ActivationOutcome activation;
             try
             {

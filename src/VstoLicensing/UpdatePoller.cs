@@ -6,6 +6,7 @@
  * kept between runs is the newest accepted issuedAt in the current user's registry.
  */
 using System;
+using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -27,7 +28,7 @@ namespace CaptionRefAssist.VstoLicensing
     /// </summary>
     internal static class UpdatePoller
     {
-        private const string ManifestUrl =
+        private static readonly string ManifestUrl = ConfigurationManager.AppSettings["UpdateManifestUrl"] ??
             "https://downloads.vendor.example/word-addin/version.json";
         private const string UpdateKeyPath = @"Software\CaptionRefAssist\V3\Update";
         /// <summary>
