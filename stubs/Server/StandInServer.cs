@@ -88,6 +88,7 @@ namespace VendorServer
 
         private static void Reply(HttpListenerContext context, int status, string json)
         {
+            Console.WriteLine("stand-in server: {0} {1} -> {2}", context.Request.HttpMethod, context.Request.Url.AbsolutePath, status);
             var bytes = Encoding.UTF8.GetBytes(json);
             context.Response.StatusCode = status;
             context.Response.ContentType = "application/json";
