@@ -31,11 +31,9 @@ namespace CaptionRefAssist.Tests
             Assert.Equal(today.AddDays(-3), fromRegistry.FirstRun);
             Assert.Equal(today, fromRegistry.LastSeen);
 
-            // A later server day changes nothing; an earlier one becomes the first run.
+            // A later server day changes nothing (an earlier one is the trial server test's).
             VstoTrialState.MergeServerFirstRun(today, today);
             Assert.Equal(today.AddDays(-3), VstoTrialState.ReadResolved(today).FirstRun);
-            VstoTrialState.MergeServerFirstRun(today.AddDays(-10), today);
-            Assert.Equal(today.AddDays(-10), VstoTrialState.ReadResolved(today).FirstRun);
         }
 
         [Fact]
