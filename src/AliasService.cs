@@ -2,7 +2,7 @@
  * Resolves typed aliases such as short or full names, in English or Hebrew, to caption labels, and
  * registers those labels in a Word document. Both lookup tables and the label list are filled once
  * by the static constructor before any member is used. After that they are only read.
- * EnsureLabelExists adds a label to the document's caption labels and hides every error from the
+ * EnsureLabelExists adds a label to Word's caption labels and hides every error from the
  * caller.
  */
 using System;
@@ -77,7 +77,7 @@ namespace CaptionRefAssist
         {
             // Any failure is swallowed, including the two named COM error codes, so the caller
             // never learns whether the label was added.
-            try { ((dynamic)doc).CaptionLabels.Add(label); }
+            try { doc.Application.CaptionLabels.Add(label); }
             catch (System.Runtime.InteropServices.COMException ex) when (ex.HResult == unchecked((int)0x800A1066) || ex.HResult == unchecked((int)0x800A1735)) { }
             catch (Exception) { }
         }

@@ -62,6 +62,7 @@ namespace CaptionRefAssist
                 // empty or blank title leaves just the label and number.
                 var titlePart = string.IsNullOrEmpty(trimmed) ? "" : ". " + trimmed;
                 object lbl = label, sep = titlePart, missing = "", pos = position, exclude = false;
+                var targetStart = target.Start;
                 target.InsertCaption(ref lbl, ref sep, ref missing, ref pos, ref exclude);
 
                 // Find the caption paragraph and locate the SEQ field
@@ -77,16 +78,16 @@ namespace CaptionRefAssist
                     object sfrom = searchFrom, sto = searchTo;
                     var searchRange = doc.Range(ref sfrom, ref sto);
                     Range fieldResult = null;
-                    // The loop does not stop at a match, so the last matching SEQ field in
-                    // document order inside the window is used.
+                    // The new caption starts at or after where the target began (above it, the
+                    // target moves down), so the first matching SEQ field from there is used.
                     foreach (Field f in searchRange.Fields)
                     {
                         try
                         {
                             // A field matches when its code text contains "SEQ " followed by the
                             // label; fields that throw on access are skipped.
-                            if (f.Type == WdFieldType.wdFieldSequence && f.Code != null
-                                && f.Code.Text.Contains("SEQ " + label))
+                            if (fieldResult == null && f.Type == WdFieldType.wdFieldSequence && f.Code != null
+                                && f.Code.Text.Contains("SEQ " + label) && f.Result.Start >= targetStart)
                                 fieldResult = f.Result; // content range of SEQ field (the number)
                         }
                         catch { }
@@ -219,9 +220,9 @@ namespace CaptionRefAssist
             if (capParaRange == null) return null;
             try
             {
-                // Unlike the search loops in InsertNativeCaption and FindLastInsertedCaptionRange,
-                // this returns the first matching field in the paragraph. Any failure while
-                // listing fields ends in null.
+                // Unlike the search loop in FindLastInsertedCaptionRange, this returns the first
+                // matching field, here in the paragraph. Any failure while listing fields ends in
+                // null.
                 foreach (Field f in capParaRange.Fields)
                 {
                     try
@@ -624,7 +625,7 @@ namespace CaptionRefAssist
                 var searchRange = doc.Range(ref searchStart, ref searchEnd);
                 Range captionResult = null;
                 // As in InsertNativeCaption, the window runs from 1000 characters before to 2000
-                // after, and the last matching field in the loop wins.
+                // after; here the last matching field in the loop wins.
                 foreach (Field f in searchRange.Fields)
                 {
                     try

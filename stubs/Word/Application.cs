@@ -1,7 +1,7 @@
 /*
  * Stand-in for Word's interop (not Word): the application with one active document, its
- * selection, the undo record, and the selection-change event that typing and moving the
- * selection raise.
+ * selection, the undo record, the caption labels (Word's built-in three to begin with), and the
+ * selection-change event that typing and moving the selection raise.
  */
 using System.Linq;
 
@@ -20,6 +20,7 @@ namespace Microsoft.Office.Interop.Word
         public Document ActiveDocument { get; }
         public Selection Selection { get; }
         public UndoRecord UndoRecord { get; } = new UndoRecord();
+        public CaptionLabels CaptionLabels { get; } = new CaptionLabels();
         public event ApplicationEvents4_WindowSelectionChangeEventHandler WindowSelectionChange;
 
         internal void RaiseSelectionChange()

@@ -28,7 +28,7 @@ namespace Microsoft.Office.Interop.Word
         public Tables Tables { get { return new Tables(this, TableList); } }
         public InlineShapes InlineShapes { get { return new InlineShapes(this, PictureList); } }
         public Shapes Shapes { get { return new Shapes(); } }
-        public CaptionLabels CaptionLabels { get; } = new CaptionLabels();
+        public Application Application { get { return App; } }
 
         public Range Range(ref object Start, ref object End)
         {

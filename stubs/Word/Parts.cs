@@ -124,7 +124,9 @@ namespace Microsoft.Office.Interop.Word
 
     public class CaptionLabels
     {
-        readonly List<string> _names = new List<string>();
+        readonly List<string> _names = new List<string> { "Figure", "Table", "Equation" };
+
+        internal bool Contains(string name) { return _names.Contains(name); }
 
         public void Add(string Name)
         {

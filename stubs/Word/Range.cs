@@ -115,12 +115,14 @@ namespace Microsoft.Office.Interop.Word
 
         /// <summary>
         /// Writes "label number" and the title as a caption: into the range's own paragraph when the
-        /// range is an insertion point in an empty paragraph, else as a new paragraph above or below.
+        /// range is an insertion point in an empty paragraph, else as a new paragraph above or below. The
+        /// label must be one of the application's caption labels.
         /// The number is a SEQ field counting the label's captions in document order.
         /// </summary>
         public void InsertCaption(ref object Label, ref object Title, ref object TitleAutoText, ref object Position, ref object ExcludeLabel)
         {
             string label = (string)Label;
+            if (!_doc.App.CaptionLabels.Contains(label)) throw new System.Runtime.InteropServices.COMException("The caption label does not exist.");
             var paras = Paragraphs;
             var first = paras[1].Range;
             bool intoEmpty = S == E && first.E - first.S == 1;

@@ -16,15 +16,16 @@ namespace CaptionRefAssist.Tests
         public void Typed_caption_triggers_become_numbered_captions_in_place()
         {
             var app = StartWord(out _);
-            Type(app, "#fig Results", "#fig Second run");
+            Type(app, "#fig Results", "#fig Second run", "#pic Photo");
 
             var doc = app.ActiveDocument;
-            Assert.Equal(3, doc.Paragraphs.Count);
+            Assert.Equal(4, doc.Paragraphs.Count);
             Assert.Equal("Figure 1. Results", Para(app, 1));
             Assert.Equal("Figure 2. Second run", Para(app, 2));
-            Assert.Equal("", Para(app, 3));
+            Assert.Equal("Picture 1. Photo", Para(app, 3));
+            Assert.Equal("", Para(app, 4));
             Assert.Equal(WdReadingOrder.wdReadingOrderLtr, doc.Paragraphs[1].Range.ParagraphFormat.ReadingOrder);
-            Assert.Equal(doc.Paragraphs[3].Range.Start, app.Selection.Start);
+            Assert.Equal(doc.Paragraphs[4].Range.Start, app.Selection.Start);
             Assert.Equal(app.Selection.Start, app.Selection.End);
         }
 
@@ -48,17 +49,23 @@ namespace CaptionRefAssist.Tests
             var app = new Application();
             Type(app, "a", "b", "after");
             var table = app.ActiveDocument.Tables.Add(Range(app, 0, 4));
+            object lbl = "Table", old = ". Old", none = "", below = WdCaptionPosition.wdCaptionPositionBelow, no = false;
+            app.ActiveDocument.Paragraphs[3].Range.InsertCaption(ref lbl, ref old, ref none, ref below, ref no);
             app.Selection.SetRange(1, 1);
 
 #pragma warning disable 618
             var target = CaptionService.FindCaptionTarget(app);
 #pragma warning restore 618
             Assert.Equal(table.Range.Start, target.Start);
-            CaptionService.InsertNativeCaption(app, "Table", "  Data ", target, WdCaptionPosition.wdCaptionPositionAbove);
+            CaptionService.InsertNativeCaption(app, "Table", "  " + HebrewResults + " ", target, WdCaptionPosition.wdCaptionPositionAbove);
 
-            Assert.Equal("Table 1. Data", Para(app, 1));
+            // The new caption is formatted, not the later one of the same label.
+            Assert.Equal("Table 1. " + HebrewResults, Para(app, 1));
+            Assert.Equal(WdReadingOrder.wdReadingOrderRtl, app.ActiveDocument.Paragraphs[1].Range.ParagraphFormat.ReadingOrder);
             Assert.Equal("a", Para(app, 2));
             Assert.Equal("after", Para(app, 4));
+            Assert.Equal("Table 2. Old", Para(app, 5));
+            Assert.Equal(WdReadingOrder.wdReadingOrderLtr, app.ActiveDocument.Paragraphs[5].Range.ParagraphFormat.ReadingOrder);
             Assert.Equal(app.ActiveDocument.Paragraphs[2].Range.Start, table.Range.Start);
         }
 
