@@ -115,9 +115,9 @@ namespace Microsoft.Office.Interop.Word
 
         /// <summary>
         /// Writes "label number" and the title as a caption: into the range's own paragraph when the
-        /// range is an insertion point in an empty paragraph, else as a new paragraph above or below. The
-        /// label must be one of the application's caption labels.
-        /// The number is a SEQ field counting the label's captions in document order.
+        /// range is an insertion point in an empty paragraph, else as a new paragraph above or below.
+        /// The number is a SEQ field counting the label's captions in document order. The label must
+        /// be one of the application's caption labels.
         /// </summary>
         public void InsertCaption(ref object Label, ref object Title, ref object TitleAutoText, ref object Position, ref object ExcludeLabel)
         {
