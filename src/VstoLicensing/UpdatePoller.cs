@@ -73,8 +73,8 @@ namespace CaptionRefAssist.VstoLicensing
                 // check.
                 if (!UpdateCheck.VerifyManifestSignature(
                     manifest,
-                    "vrUw8AhhPGjg/TuYw4uYhCNaVs4l9PFkMQp3hAr6tyEkZn7C0cerySfG70nhO6LDzeu82n3o9Cqn3YWbGNnYEVIQlFe5n29wYVNov+ze8eFProIN4nm8uzvbvww23ftq5qF6PuN0CacOWGGIMCrEluLu2Fd2nXS+v+oChYr2utmyneJsL56MoawOizeL01+0ycE3DKyS4U0GSeMm728wlB9oVG45LBU+Ugcyys98qUuDEQTuQDCBnTss2XCjtAUVdTpfCobhwe/I6vVLqxexmk4wDUFhPW32IC9iZI8VGTqYSSd7JKBqNjPbTFgdZt361srYEs64BRLvk3EWroiRvQ==",
-                    "AQAB"))
+                    UpdateConfig.PublicModulus,
+                    UpdateConfig.PublicExponent))
                 {
                     return;
                 }
