@@ -24,7 +24,7 @@ namespace CaptionRefAssist
         /// previous paragraph, then a floating shape anchored within 500 characters. If none
         /// matches it still returns a range, never null.
         /// </summary>
-        [Obsolete("ADR-0001 in-place: # trigger never scans for objects; use InsertCaptionInPlace. Kept for compat only.")]
+        [Obsolete("In-place: # trigger never scans for objects; use InsertCaptionInPlace. Kept for compat only.")]
         public static Range FindCaptionTarget(Application app)
         {
             if (TrySelectedObject(app, out Range r)) return r;
@@ -69,7 +69,7 @@ namespace CaptionRefAssist
                 // Search from target start to end (covers the new caption which is near target)
                 try
                 {
-                    var doc = (_Document)app.ActiveDocument;
+                    var doc = app.ActiveDocument;
                     // The search window runs from 1000 characters before the target to 2000 after
                     // it, clamped to the document; a target at 300–350 in a long document searches
                     // 0–2350.
@@ -280,9 +280,9 @@ namespace CaptionRefAssist
             {
                 if (interCandidate.End > interCandidate.Start)
                 {
-                    object one = WdUnits.wdCharacter;
+                    object unit = WdUnits.wdCharacter;
                     object tmpCount = -1;
-                    interCandidate.MoveEnd(ref one, ref tmpCount);
+                    interCandidate.MoveEnd(ref unit, ref tmpCount);
                 }
             }
             catch { }
@@ -295,10 +295,10 @@ namespace CaptionRefAssist
             {
                 // TriggerCore decides the spacing, and the text is written back only when it
                 // differs by ordinal comparison, so unchanged captions are not edited.
-                string normalized_hyph = TriggerCore.NormalizeCaptionSpacing(interText);
-                if (!string.Equals(normalized_hyph, interText, System.StringComparison.Ordinal))
+                string normalized = TriggerCore.NormalizeCaptionSpacing(interText);
+                if (!string.Equals(normalized, interText, System.StringComparison.Ordinal))
                 {
-                    try { interCandidate.Text = normalized_hyph; changed = true; }
+                    try { interCandidate.Text = normalized; changed = true; }
                     catch (Exception) { /* per-range */ }
                 }
             }
@@ -373,22 +373,14 @@ namespace CaptionRefAssist
         internal static void ApplyCaptionFormatting(Range capParaRange, string label, string trimmedTitle)
         {
             if (capParaRange == null) return;
-            // These are two separate TriggerCore decisions: titleRtls sets paragraph direction and
+            // These are two separate TriggerCore decisions: titleRtl sets paragraph direction and
             // language, while isHebrew controls the later Hebrew marking of the title text.
             bool isHebrew = TriggerCore.IsHebrewCaption(label, trimmedTitle ?? "");
-            bool titleRtls = TriggerCore.CaptionNeedsParagraphFormat(label, trimmedTitle ?? "");
-
-            try
-            {
-                var capText = capParaRange.Text;
-                var hexPreview = "";
-                for (int i = 0; i < System.Math.Min(capText.Length, 60); i++) hexPreview += ((int)capText[i]).ToString("X4") + " ";
-            }
-            catch { }
+            bool titleRtl = TriggerCore.CaptionNeedsParagraphFormat(label, trimmedTitle ?? "");
 
             // The whole paragraph gets one language here; the number and period are given their
             // own languages further down.
-            if (titleRtls)
+            if (titleRtl)
             {
                 // Hebrew title present — paragraph RTL drives the caption layout.
                 capParaRange.ParagraphFormat.ReadingOrder = WdReadingOrder.wdReadingOrderRtl;
@@ -462,25 +454,25 @@ namespace CaptionRefAssist
                             // The title is taken to start three characters past the number's end,
                             // clamped to the paragraph; a number ending at 50 puts the period at
                             // 51, the space at 52 and the title from 53.
-                            Range afterSepForRanges = null;
+                            Range titleRange = null;
                             try
                             {
                                 // Starts after the SEQ field result and the ". " separator
                                 int sepStart = System.Math.Min(numRange.End + 3, capParaRange.End);
-                                object as_ = sepStart, ae = capParaRange.End;
-                                afterSepForRanges = capParaRange.Document.Range(ref as_, ref ae);
+                                object ts = sepStart, te = capParaRange.End;
+                                titleRange = capParaRange.Document.Range(ref ts, ref te);
                                 // Trim paragraph mark
-                                try { if (afterSepForRanges.Text.EndsWith("\r")) { object end_ = WdUnits.wdCharacter; object negC = -1; afterSepForRanges.MoveEnd(ref end_, ref negC); } }
+                                try { if (titleRange.Text.EndsWith("\r")) { object unit = WdUnits.wdCharacter; object minusOne = -1; titleRange.MoveEnd(ref unit, ref minusOne); } }
                                 catch { }
                             }
-                            catch { afterSepForRanges = null; }
+                            catch { titleRange = null; }
                             // Hebrew is set only when text remains after the trailing paragraph
                             // mark is trimmed off.
-                            if (afterSepForRanges != null && afterSepForRanges.Text.Length > 0)
+                            if (titleRange != null && titleRange.Text.Length > 0)
                             {
-                                afterSepForRanges.LanguageID = WdLanguageID.wdHebrew;
-                                afterSepForRanges.LanguageIDOther = WdLanguageID.wdHebrew;
-                                try { afterSepForRanges.Font.NameBi = "David"; } catch { }
+                                titleRange.LanguageID = WdLanguageID.wdHebrew;
+                                titleRange.LanguageIDOther = WdLanguageID.wdHebrew;
+                                try { titleRange.Font.NameBi = "David"; } catch { }
                             }
                         }
                     }
@@ -502,15 +494,6 @@ namespace CaptionRefAssist
                 }
                 catch { }
             }
-
-            // Final hex preview for diagnostics.
-            try
-            {
-                var finalText = capParaRange.Text;
-                var fh = "";
-                for (int i2 = 0; i2 < System.Math.Min(finalText.Length, 60); i2++) fh += ((int)finalText[i2]).ToString("X4") + " ";
-            }
-            catch { }
         }
 
         /// <summary>
@@ -612,13 +595,13 @@ namespace CaptionRefAssist
         /// around <paramref name="near"/> (1000 characters before, 2000 after).
         /// Returns null if none is found.
         /// </summary>
-        [Obsolete("ADR-0001 in-place: fuzzy SEQ search replaced by in-place paragraph locate. Kept for compat only.")]
+        [Obsolete("In-place: fuzzy SEQ search replaced by in-place paragraph locate. Kept for compat only.")]
         public static Range FindLastInsertedCaptionRange(Application app, string label, Range near)
         {
             // Any failure, including a null near range, ends in null rather than an exception.
             try
             {
-                var doc = (_Document)app.ActiveDocument;
+                var doc = app.ActiveDocument;
                 var startAt = System.Math.Max(0, near.Start - 1000);
                 var endAt = System.Math.Min(doc.Content.End, near.End + 2000);
                 object searchStart = startAt, searchEnd = endAt;
