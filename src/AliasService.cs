@@ -1,6 +1,6 @@
 /*
  * Resolves typed aliases such as short or full names, in English or Hebrew, to caption labels, and
- * registers those labels in a Word document. Both lookup tables and the label list are filled once
+ * registers those labels with Word. Both lookup tables and the label list are filled once
  * by the static constructor before any member is used. After that they are only read.
  * EnsureLabelExists adds a label to Word's caption labels and hides every error from the
  * caller.

@@ -86,9 +86,12 @@ namespace CaptionRefAssist
                         {
                             // A field matches when its code text contains "SEQ " followed by the
                             // label; fields that throw on access are skipped.
-                            if (fieldResult == null && f.Type == WdFieldType.wdFieldSequence && f.Code != null
+                            if (f.Type == WdFieldType.wdFieldSequence && f.Code != null
                                 && f.Code.Text.Contains("SEQ " + label) && f.Result.Start >= targetStart)
+                            {
                                 fieldResult = f.Result; // content range of SEQ field (the number)
+                                break;
+                            }
                         }
                         catch { }
                     }
